@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.IO.Ports;
+using System.Windows.Forms;
+using ValreNor.Windows;
+
+using System.Diagnostics;
+using System.Threading;
+
+namespace ValreNor.Classes.RalredorPort
+{
+    class RalredorPortController
+    {
+        /// <summary>
+        /// Collects characters between carriage returns; it survives across DataReceived calls
+        /// because a line can arrive split over several reads.
+        /// </summary>
+        private string tmpSPData;
+        private bool alive;
+        /// <summary>
+        /// Starts true so no kill is attempted before the listener has been launched once.
+        /// </summary>
+        private bool SteinProcessExited = true;
+
+        // nouveau thread
+        private Thread thread1;
+        private Process SteinProcess;
+
+        private ChannelVisualiser channelVisualiser;
+
+        public RalredorPortController(ChannelVisualiser channelVisualiser)
+        {
+            alive = true;
+            this.channelVisualiser = channelVisualiser;
+        }
+
+        /// <summary>
+        /// Only prepares the listener process; it is started later by StartListening when the
+        /// instrument is Steinwald.
+        /// </summary>
+        public bool LaunchOrRelaunch()
+        {
+            SteinProcess = new System.Diagnostics.Process();
+            // création et exécution du thread
+            thread1 = new Thread(new ThreadStart(StartServer));
+            thread1.Start();
+
+            SteinProcess.StartInfo.FileName = System.IO.Path.Combine(Environment.CurrentDirectory, @"SteinWald\SolnoTix.exe");
+            SteinProcess.EnableRaisingEvents = true;
+            SteinProcess.Exited += SteinProcess_Exited;
+            SteinProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            // Window creation is not suppressed, so the Hidden style is what keeps the listener
+            // out of sight.
+            SteinProcess.StartInfo.CreateNoWindow = false;
+            return true;
+        }
+
+        public void StartServer()
+        {
+            try
+            {
+                while (alive)
+                {
+                    // One pipe instance per message: each client connection delivers a single line
+                    // and the pipe is then torn down and recreated.
+                    NamedPipeServerStream Pipe = new NamedPipeServerStream("RalredorPipe", PipeDirection.InOut);
+                    Pipe.WaitForConnection();
+                    System.IO.StreamReader Pipereader = new System.IO.StreamReader(Pipe);
+                    string line = Pipereader.ReadLine();
+                    // An empty line or a closed connection leaves the current configuration
+                    // untouched.
+                    if (line == "" || line == string.Empty || line is null)
+                    {
+                        Pipereader.Close();
+                        Pipe.Close();
+                        Pipe.Dispose();
+                        continue;
+                    }
+                    // A running listener holds the serial port, so it is killed, with a short
+                    // pause, before new settings are applied.
+                    if (!SteinProcessExited)
+                    {
+                        SteinProcess.Kill();
+                        Thread.Sleep(200);
+                    }
+                    if (SuperParser.ParseDataFromLine(line))
+                        StartListening();
+                    else Global.WriteLine("Parametre non correct ou arrêt demandé, la configuration reste la même");
+                    Pipereader.Close();
+                    Pipe.Close();
+                    Pipe.Dispose();
+                    continue;
+                }
+            }
+            catch (Exception e)
+            {
+                Global.WriteLine($"Pipe connection failed : {e.Message}");
+                alive = false;
+            }
+        }
+
+        internal void StartListening()
+        {
+            Options o = Options.Instance;
+            System.IO.Ports.SerialPort _serialPort = o.GetPortCom();
+
+            if (o.GetInstrumentName() == "Steinwald")
+            {
+                try
+                {
+                    // Quotes are stripped from the port name before it is wrapped in quotes, so
+                    // the argument cannot be split.
+                    SteinProcess.StartInfo.Arguments = $"\"{_serialPort.PortName.Replace("\"", "")}\" {o.GetNumInstrument().ToString()}";
+                    Console.WriteLine("ArgsLine");
+                    Console.WriteLine(SteinProcess.StartInfo.Arguments);
+                    SteinProcess.Start();
+                    SteinProcessExited = false;
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine($"Unable to launch SolnoTix : {e}");
+                }
+            }
+            else
+            {
+                if (string.Equals(o.GetInteractive(), "true"))
+                {
+                    Global.WriteLine("Not implemented yet ! ");
+                    return;
+                }
+                try
+                {
+                    Global.WriteLine($"Listening to port {_serialPort.PortName} on Instrument Number {o.GetNumInstrument().ToString()} and Instrument Name {o.GetInstrumentName()} with mode : {o.GetMode().ToString()}");
+                    _serialPort.Open();
+                }
+                catch (Exception e)
+                {
+                    Global.WriteLine("Le port ne peut être ouvert veuillez vérifier la configuration");
+                    return;
+                }
+                // Stale bytes are discarded before the first command so the first parsed reading
+                // belongs to this session.
+                _serialPort.DiscardInBuffer();
+                _serialPort.DiscardOutBuffer();
+                switch (o.GetInstrumentName())
+                {
+                    case "M400":
+                    case "MUX":
+                    case "EMUX":
+                    case "MBRS":
+                    case "DMX-3":
+                    case "DMX-16":
+                        // Switch to remote side/state
+                        _serialPort.Write("@*R\r\n");
+
+                        // Addressed mode sends "@*N" followed by the padded instrument number,
+                        // e.g. "@*N05\r\n" for EMUX 5.
+                        if (o.GetMode() == Options.ListenMode.Adressed)
+                        {
+                            // Switch to channel mode
+                            string channelQuery = "@*N";
+                            channelQuery += Tools.Util.GetInstrPrefix(o.GetInstrumentName(), o.GetNumInstrument());
+                            _serialPort.Write(channelQuery);
+                        }
+                        else
+                        {
+                            // Switch to display mode
+                            _serialPort.Write("@*R\r\n");
+                        }
+                        break;
+                    default:
+                        // Do nothing
+                        break;
+                }
+                // Handlers subscribe only after the commands are written, so no reply is typed as
+                // a reading before setup is finished.
+                _serialPort.DataReceived += DataReceivedHandler;
+            }
+
+        }
+
+        private void DataReceivedHandler(
+        object sender,
+        SerialDataReceivedEventArgs e)
+        {
+            try
+            {
+                SerialPort sp = (SerialPort)sender;
+                string indata = sp.ReadExisting();
+                for (int i = 0; i < indata.Length; i++)
+                {
+                    char c = indata[i];
+                    // \r = 13 CR
+                    if (c == 13)
+                    {
+                        // The line is logged before the CR is appended; the CR is then removed
+                        // again by Trim in ParseFromSPLine.
+                        Global.WriteLine($"Received : {tmpSPData}");
+
+                        tmpSPData += c.ToString();
+                        SendKeys.SendWait(SuperParser.ParseFromSPLine(tmpSPData));
+                        tmpSPData = "";
+                    }
+                    //\n = 10 LF
+                    else if (c != 10)
+                    {
+                        tmpSPData += c.ToString();
+                        
+                    }
+                }
+               
+                
+            }
+            catch (Exception ex)
+            {
+                Global.WriteLine($"Error when receiving datas : {ex.Message}");
+            }
+        }
+
+        private void SteinProcess_Exited(object sender, EventArgs e)
+        {
+            SteinProcessExited = true;
+        }
+    }
+}
