@@ -168,7 +168,7 @@ namespace ValreNor.Classes.RalredorPort
                         }
                         else
                         {
-                            toBeRet = valuesToBeRet;
+                            toBeRet = valuesToBeRet + AppConstants.CR;
                         }
                         break;
                     case "DMX-3":
@@ -200,14 +200,18 @@ namespace ValreNor.Classes.RalredorPort
                         break;
                     case "DMX-16":
                         // The value is the 8 characters from index 8 with the sign at index 7;
-                        // NumInstr is read but the output holds only the value.
+                        // addressed mode takes the instrument number from the first 2 characters.
                         valuesToBeRet = indata.Substring(8, 8);
                         negMarker = (indata.Substring(7, 1) == "-") ? "-" : "";
                         if (o.GetMode() == Options.ListenMode.Adressed)
                         {
                             NumInstr = indata.Substring(0, 2);
+                            toBeRet = "{{}\"t\":[{{}\"i\":" + NumInstr + ",\"v\" : \"" + negMarker + valuesToBeRet + "\"{}}]{}}" + AppConstants.CR;
                         }
-                        toBeRet = valuesToBeRet + AppConstants.CR;
+                        else
+                        {
+                            toBeRet = negMarker + valuesToBeRet + AppConstants.CR;
+                        }
                         break;
                     default:
                         toBeRet = indata + AppConstants.CR;
