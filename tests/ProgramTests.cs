@@ -29,6 +29,7 @@ namespace ValreNor.Tests
             };
             using (Process process = Process.Start(start))
             {
+                process.StandardInput.Close();
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(30000));
                 return output;
@@ -48,6 +49,23 @@ namespace ValreNor.Tests
                     Assert.Equal(received, await reader.ReadLineAsync());
                 await linker;
             }
+        }
+
+        [Fact]
+        public void SolnoTixTypesTheReadingOfAPress()
+        {
+            string pedal = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Process.Start("mkfifo", pedal).WaitForExit();
+            Task<string> solnoTix = Task.Run(() => Mono(Output("003_SolnoTix", "SolnoTix.exe"), $"\"{pedal}\" 2"));
+            File.WriteAllText(pedal, "12.5\n");
+            Assert.Contains("{{}\"t\":[{{}\"i\":2,\"v\" : \"12.5\"{}}]{}}", solnoTix.Result);
+            File.Delete(pedal);
+        }
+
+        [Fact]
+        public void SolnoTixWithoutArgumentsPrintsTheError()
+        {
+            Assert.Contains("System.IndexOutOfRangeException", Mono(Output("003_SolnoTix", "SolnoTix.exe"), ""));
         }
     }
 }
