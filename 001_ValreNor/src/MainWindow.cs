@@ -34,16 +34,15 @@ namespace ValreNor
         {
             DateTime dateTime = DateTime.Now;
             string text = dateTime.ToString("F", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + " - " + s + "\n";
-            // The buffer is capped at 30000 characters by cutting everything past that point
-            // before appending, so the oldest text at the start survives and newer text is
-            // dropped.
+            // The buffer is capped at 30000 characters by cutting the oldest text at the start
+            // before appending, so the newest lines always survive.
             int num = 30000;
             bool flag = log.Length > num;
             if (flag)
             {
-                // Example: with a 30500-character buffer, 500 characters from index 30000 onward
-                // are removed, then the new line is appended.
-                log = log.Remove(num, log.Length - num);
+                // Example: with a 30500-character buffer, the first 500 characters are removed,
+                // then the new line is appended.
+                log = log.Remove(0, log.Length - num);
             }
             log.Append(text);
             // logw stays null until Window_Loaded runs, so lines logged earlier are only buffered
@@ -127,10 +126,12 @@ namespace ValreNor
         public override void Commit(System.Collections.IDictionary savedState)
         {
             base.Commit(savedState);
+            LaunchValreNor();
         }
 
         public override void Uninstall(System.Collections.IDictionary savedState)
         {
+            KillValreNor();
             base.Uninstall(savedState);
         }
 
@@ -178,7 +179,7 @@ namespace ValreNor
             InitializeComponent();
             // Constructing the controller starts the pipe server thread, so configuration can
             // arrive before the window has loaded.
-            var ep = new RalredorPortController(null);
+            var ep = new RalredorPortController(channelVisualiser);
             ep.LaunchOrRelaunch();
             try
             {

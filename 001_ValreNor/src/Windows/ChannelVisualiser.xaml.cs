@@ -1,6 +1,7 @@
 using ValreNor.Classes.COMReader;
 using ValreNor.COMReader;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace ValreNor.Windows
 {
@@ -41,9 +42,11 @@ namespace ValreNor.Windows
             chan.QueryValue();
 
             // This method may run off the UI thread, so the binding is set through the dispatcher,
-            // which waits until it is applied.
+            // which waits until it is applied. The reader writes Values from the serial port's
+            // thread, so the binding is told to accept changes from another thread.
             Dispatcher.Invoke(() =>
             {
+                BindingOperations.EnableCollectionSynchronization(chan.Values, chan.Values);
                 DataContext = chan;
             });
         }

@@ -84,6 +84,11 @@ namespace ValreNor.Classes.RalredorPort
                         SteinProcess.Kill();
                         Thread.Sleep(200);
                     }
+                    // A running multiplexer reader holds its port too.
+                    if (channelVisualiser.chan != null)
+                    {
+                        channelVisualiser.StopMultiListening();
+                    }
                     if (SuperParser.ParseDataFromLine(line))
                         StartListening();
                     else Global.WriteLine("Parametre non correct ou arrêt demandé, la configuration reste la même");
@@ -126,7 +131,7 @@ namespace ValreNor.Classes.RalredorPort
             {
                 if (string.Equals(o.GetInteractive(), "true"))
                 {
-                    Global.WriteLine("Not implemented yet ! ");
+                    channelVisualiser.StartMultiListening(o.ComNumber, o.GetInstrumentName());
                     return;
                 }
                 try
