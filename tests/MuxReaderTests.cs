@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -12,10 +13,44 @@ namespace ValreNor.Tests
     public class MuxReaderTests
     {
         [Theory]
-        [InlineData(typeof(MUX4), -1.25f)]
-        [InlineData(typeof(MUX8), 1.25f)]
-        [InlineData(typeof(MUXE), 1.25f)]
-        public void ReaderPollsChannelByChannelAndSkipsAnUnreadableOne(Type readerType, float firstValue)
+        [InlineData(typeof(MUX4))]
+        [InlineData(typeof(MUX8))]
+        [InlineData(typeof(MUXE))]
+        public void ReaderPollsChannelByChannelAndSkipsAnUnreadableOne(Type readerType)
+        {
+            // A machine whose culture writes decimals with a comma; the multiplexer writes a dot.
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            WithReader(readerType, (mux, reader, queries) =>
+            {
+                Answer(mux, queries[0], "CH1 -1.25\r");
+                Answer(mux, queries[1], "CH2 +??\r");
+                Answer(mux, queries[2], "CH3 +3.5\r");
+                Answer(mux, queries[3], "");
+
+                Assert.Equal(new[] { -1.25f, 0f, 3.5f }, new[] { reader.Values[0], reader.Values[1], reader.Values[2] });
+                Assert.Equal("skip", reader.ListInst[1]);
+            });
+        }
+
+        [Theory]
+        [InlineData(typeof(MUX4))]
+        [InlineData(typeof(MUX8))]
+        [InlineData(typeof(MUXE))]
+        public void ReaderStopsWhenEveryChannelIsUnreadable(Type readerType)
+        {
+            WithReader(readerType, (mux, reader, queries) =>
+            {
+                foreach (string query in queries)
+                    Answer(mux, query, "CH +??\r");
+                Thread.Sleep(500);
+
+                Assert.All(reader.ListInst, query => Assert.Equal("skip", query));
+                Assert.Equal(0, mux.BytesToRead);
+            });
+        }
+
+        // Starts the reader as ChannelVisualiser.StartMultiListening drives it, then lets the test answer its queries.
+        private static void WithReader(Type readerType, Action<SerialPort, ValreNor.COMReader.COMReader, string[]> talk)
         {
             string link = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             using (Process socat = Process.Start("socat", $"pty,raw,echo=0,link={link}.reader pty,raw,echo=0,link={link}.mux"))
@@ -25,20 +60,12 @@ namespace ValreNor.Tests
                 using (var mux = new SerialPort(link + ".mux") { ReadTimeout = 10000 })
                 {
                     mux.Open();
-                    // As ChannelVisualiser.StartMultiListening drives it.
                     var reader = (ValreNor.COMReader.COMReader)Activator.CreateInstance(readerType, link + ".reader");
                     reader.LoadListInst();
                     reader.ResetValues();
                     string[] queries = reader.ListInst.ToArray();
                     reader.QueryValue();
-
-                    Answer(mux, queries[0], "CH1 -1.25\r");
-                    Answer(mux, queries[1], "CH2 +??\r");
-                    Answer(mux, queries[2], "CH3 +3.5\r");
-                    Answer(mux, queries[3], "");
-
-                    Assert.Equal(new[] { firstValue, 0f, 3.5f }, new[] { reader.Values[0], reader.Values[1], reader.Values[2] });
-                    Assert.Equal("skip", reader.ListInst[1]);
+                    talk(mux, reader, queries);
                     reader.sp.Close();
                 }
                 socat.Kill();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO.Ports;
 using System.Windows;
 
@@ -39,7 +40,7 @@ namespace ValreNor.Classes.COMReader
         internal override bool DataCoherent(string sValue)
         {
             float value;
-            return float.TryParse(sValue, out value);
+            return float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
 
         internal override void LoadListInst()
@@ -52,7 +53,9 @@ namespace ValreNor.Classes.COMReader
             try
             {
                 // A channel that gave an unparsable reply is marked "skip" for good and the next
-                // one is queried at once; if all four are marked, this recursion never ends.
+                // one is queried at once; once all four are marked, polling stops.
+                if (ListInst.TrueForAll(s => s == "skip"))
+                    return;
                 string str = ListInst[(nextInst) % ListInst.Count];
                 if (str != "skip")
                 {
@@ -98,7 +101,7 @@ namespace ValreNor.Classes.COMReader
                         tmpSPData = "";
 
                         float value;
-                        float.TryParse(sValue, out value);
+                        float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
                         // A bad reply does not advance nextInst, so the same index is looked up
                         // again, finds "skip", and moves on.
                         if (!DataCoherent(sValue))

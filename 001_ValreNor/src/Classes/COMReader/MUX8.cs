@@ -2,6 +2,7 @@ using ValreNor.COMReader;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO.Ports;
 
 namespace ValreNor.Classes.COMReader
@@ -42,7 +43,7 @@ namespace ValreNor.Classes.COMReader
         //Vérifie si la donnée est bien formatée
         internal override bool DataCoherent(string sValue)
         {
-            if (float.TryParse(sValue, out _))
+            if (float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                 return true;
             return false;
         }
@@ -60,6 +61,9 @@ namespace ValreNor.Classes.COMReader
             try
             {
                 // nextInst only grows; the modulo brings it back to channel 1 after channel 8.
+                // Once every channel is marked "skip", polling stops.
+                if (ListInst.TrueForAll(s => s == "skip"))
+                    return;
                 string sInst = ListInst[nextInst%ListInst.Count];
                 // Skipped channels are passed over by recursing with the next index.
                 if (sInst == "skip")
@@ -99,20 +103,21 @@ namespace ValreNor.Classes.COMReader
                     {
                         tmpSPData += newChar.ToString();
                         Console.WriteLine(tmpSPData);
-                        // Text from two characters past the last space; with no space the first
-                        // character is dropped.
+                        // The sign is the character right after the last space and the number
+                        // follows it; with no space the first character is taken as the sign.
                         string sValue = tmpSPData.Substring(tmpSPData.LastIndexOf(" ") + 2).Trim();
+                        string Sign = tmpSPData.Substring(tmpSPData.LastIndexOf(" ") + 1, 1).Trim();
                         tmpSPData = "";
                         // value is stored only when DataCoherent accepts the same string, so the 0
                         // left by a failed parse is never written.
-                        float.TryParse(sValue, out float value);
+                        float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value);
                         // An invalid reply marks the channel "skip" permanently without advancing;
                         // QueryValue then moves past it.
                         if (!DataCoherent(sValue))
                             ListInst[nextInst%ListInst.Count] = "skip";
                         else
                         {
-                            Values[nextInst%ListInst.Count] = value;
+                            Values[nextInst%ListInst.Count] = (Sign == "-") ? value * -1 : value;
                             nextInst++;
                         }
                         //Demande la requête suivante

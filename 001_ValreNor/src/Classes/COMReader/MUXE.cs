@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.IO.Ports;
 using System.Collections.ObjectModel;
+using System.Globalization;
 
 namespace ValreNor.Classes.COMReader
 {
@@ -42,7 +43,7 @@ namespace ValreNor.Classes.COMReader
         //Vérifie si la donnée est bien formatée
         internal override bool DataCoherent(string sValue)
         {
-            if (float.TryParse(sValue, out _))
+            if (float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                 return true;
             return false;
         }
@@ -60,7 +61,9 @@ namespace ValreNor.Classes.COMReader
             try
             {
                 // nextInst only grows; the modulo wraps it back to the first channel after the
-                // last one.
+                // last one. Once every channel is marked "skip", polling stops.
+                if (ListInst.TrueForAll(s => s == "skip"))
+                    return;
                 string sInst = ListInst[nextInst%ListInst.Count];
                 // A channel marked "skip" is stepped over by calling again with the next index.
                 if (sInst == "skip")
@@ -100,19 +103,20 @@ namespace ValreNor.Classes.COMReader
                     {
                         tmpSPData += newChar.ToString();
                         Console.WriteLine(tmpSPData);
-                        // Keeps the text starting two characters after the last space, so the
-                        // space and the character after it are dropped. With no space, LastIndexOf
-                        // gives -1 and the first character is dropped.
+                        // Keeps the text starting two characters after the last space; the
+                        // character after the space is the sign. With no space, LastIndexOf gives
+                        // -1 and the first character is taken as the sign.
                         string sValue = tmpSPData.Substring(tmpSPData.LastIndexOf(" ") + 2).Trim();
+                        string Sign = tmpSPData.Substring(tmpSPData.LastIndexOf(" ") + 1, 1).Trim();
                         tmpSPData = "";
                         // On an unreadable value the channel is replaced by "skip" for good and
                         // nextInst is not advanced. The following QueryValue call then steps past
                         // it.
-                        if (!float.TryParse(sValue, out float value))
+                        if (!float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value))
                             ListInst[nextInst%ListInst.Count] = "skip";
                         else
                         {
-                            Values[nextInst%ListInst.Count] = value;
+                            Values[nextInst%ListInst.Count] = (Sign == "-") ? value * -1 : value;
                             nextInst++;
                         }
                         //Demande la requête suivante
