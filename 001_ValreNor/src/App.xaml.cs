@@ -23,11 +23,18 @@ namespace ValreNor
                 return;
             }
 
-            // Every running SolnoTix is ended before the main window opens.
+            // Every running SolnoTix is ended before the main window opens; one that has already
+            // exited or may not be ended is passed over.
             foreach (Process listener in Process.GetProcessesByName("SolnoTix"))
             {
-                listener.Kill();
-                Console.WriteLine("I just killed one SolnoTix");
+                try
+                {
+                    listener.Kill();
+                    Console.WriteLine("I just killed one SolnoTix");
+                }
+                catch (Exception)
+                {
+                }
             }
 
             MainWindow mainWindow = new MainWindow();

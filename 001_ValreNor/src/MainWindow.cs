@@ -17,6 +17,8 @@ namespace ValreNor
         public static string police = "Corbel";
         public static string file = "";
         public static System.Text.StringBuilder log = new System.Text.StringBuilder("Welcome to the ValreNor \n");
+        // The pipe thread, the serial event threads and the UI thread share log.
+        public static readonly object logLock = new object();
         public static string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         public static void Initialize()
@@ -37,14 +39,17 @@ namespace ValreNor
             // The buffer is capped at 30000 characters by cutting the oldest text at the start
             // before appending, so the newest lines always survive.
             int num = 30000;
-            bool flag = log.Length > num;
-            if (flag)
+            lock (logLock)
             {
-                // Example: with a 30500-character buffer, the first 500 characters are removed,
-                // then the new line is appended.
-                log = log.Remove(0, log.Length - num);
+                bool flag = log.Length > num;
+                if (flag)
+                {
+                    // Example: with a 30500-character buffer, the first 500 characters are removed,
+                    // then the new line is appended.
+                    log = log.Remove(0, log.Length - num);
+                }
+                log.Append(text);
             }
-            log.Append(text);
             // logw stays null until Window_Loaded runs, so lines logged earlier are only buffered
             // and shown later by Initialize.
             bool flag2 = logw != null;
@@ -110,7 +115,8 @@ namespace ValreNor
 
         private string setTextboxText()
         {
-            return this.textToWriteTxt.Text = Global.log.ToString();
+            lock (Global.logLock)
+                return this.textToWriteTxt.Text = Global.log.ToString();
         }
     }
 
@@ -153,15 +159,22 @@ namespace ValreNor
         }
 
         /// <summary>
-        /// Kills every process named ValreNor and waits for each to exit before disposing it.
+        /// Kills every process named ValreNor and waits for each to exit before disposing it; one
+        /// that has already exited or may not be ended is passed over.
         /// </summary>
         private static void KillValreNor()
         {
             System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName("ValreNor");
             foreach (System.Diagnostics.Process process in processes)
             {
-                process.Kill();
-                process.WaitForExit();
+                try
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                catch (Exception)
+                {
+                }
                 process.Dispose();
             }
         }

@@ -44,6 +44,8 @@ namespace ValreNor.Classes.RalredorPort
             SteinProcess = new System.Diagnostics.Process();
             // création et exécution du thread
             thread1 = new Thread(new ThreadStart(StartServer));
+            // A background thread, so the wait for a pipe client does not keep the process alive.
+            thread1.IsBackground = true;
             thread1.Start();
 
             SteinProcess.StartInfo.FileName = System.IO.Path.Combine(Environment.CurrentDirectory, @"SteinWald\SolnoTix.exe");
@@ -78,10 +80,10 @@ namespace ValreNor.Classes.RalredorPort
                         continue;
                     }
                     // A running listener holds the serial port, so it is killed, with a short
-                    // pause, before new settings are applied.
+                    // pause, before new settings are applied; one that has just exited is passed over.
                     if (!SteinProcessExited)
                     {
-                        SteinProcess.Kill();
+                        try { SteinProcess.Kill(); } catch (InvalidOperationException) { }
                         Thread.Sleep(200);
                     }
                     // A running multiplexer reader holds its port too.
