@@ -115,8 +115,10 @@ namespace ValreNor
 
         private string setTextboxText()
         {
+            string text;
             lock (Global.logLock)
-                return this.textToWriteTxt.Text = Global.log.ToString();
+                text = Global.log.ToString();
+            return this.textToWriteTxt.Text = text;
         }
     }
 
