@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
-using System.Security.Principal;
 
 namespace RalredorLinker
 {
@@ -16,7 +15,7 @@ namespace RalredorLinker
                 {
                     // Throws if no server answers in time; the empty catch then ends the helper
                     // silently.
-                    pipe.Connect(5000); // 5초 타임아웃
+                    pipe.Connect(5000); // 5-second timeout
                     // With no argument or an empty one, it still connects but sends nothing.
                     if (args.Length > 0)
                     {
