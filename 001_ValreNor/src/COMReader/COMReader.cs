@@ -3,8 +3,6 @@ namespace ValreNor.COMReader
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.IO.Ports;
-    using System.Security.Cryptography;
-    using static System.Diagnostics.Debug;
 
     /// <summary>
     /// Classe du port COM

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO.Ports;
-using System.Windows;
 
 namespace ValreNor.Classes.COMReader
 {
@@ -56,7 +55,7 @@ namespace ValreNor.Classes.COMReader
                 // one is queried at once; once all four are marked, polling stops.
                 if (ListInst.TrueForAll(s => s == "skip"))
                     return;
-                string str = ListInst[(nextInst) % ListInst.Count];
+                string str = ListInst[nextInst % ListInst.Count];
                 if (str != "skip")
                 {
                     sp.Write(str);
@@ -69,7 +68,7 @@ namespace ValreNor.Classes.COMReader
             }
             catch (System.Exception e)
             {
-                System.Console.WriteLine(e);;
+                System.Console.WriteLine(e);
             }
         }
 
@@ -89,8 +88,7 @@ namespace ValreNor.Classes.COMReader
                 for (int i = 0; i < indata.Length; i++)
                 {
                     char c = indata[i];
-                    // \r = 13
-                    if (c == 13)
+                    if (c == '\r')
                     {
                         tmpSPData += c.ToString();
                         System.Console.WriteLine(tmpSPData);

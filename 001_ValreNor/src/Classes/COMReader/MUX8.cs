@@ -1,4 +1,3 @@
-using ValreNor.COMReader;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -43,9 +42,7 @@ namespace ValreNor.Classes.COMReader
         //Vérifie si la donnée est bien formatée
         internal override bool DataCoherent(string sValue)
         {
-            if (float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
-                return true;
-            return false;
+            return float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _);
         }
 
         //Charge la liste des requêtes pour le mux 8 voies soit 8 requêtes : de "1" à "8"

@@ -1,4 +1,3 @@
-using ValreNor.COMReader;
 using System;
 using System.Linq;
 using System.IO.Ports;
@@ -43,16 +42,14 @@ namespace ValreNor.Classes.COMReader
         //Vérifie si la donnée est bien formatée
         internal override bool DataCoherent(string sValue)
         {
-            if (float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
-                return true;
-            return false;
+            return float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _);
         }
 
         //Charge la liste des requêtes pour le mux fond d'échelle soit 99 requêtes: "01" jusqu'à "99"
         internal override void LoadListInst()
         {
             // Two-digit requests "01" to "99"; index i in this list matches index i in Values.
-            ListInst = Enumerable.Range(1, 99).Select((i) => { return i.ToString("00"); }).ToList();
+            ListInst = Enumerable.Range(1, 99).Select(i => i.ToString("00")).ToList();
         }
 
         //Envoie une requête sur le port sélectionner suivant l'index de la requête courrante
