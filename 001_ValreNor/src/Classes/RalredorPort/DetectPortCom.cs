@@ -15,7 +15,7 @@ namespace ValreNor.Classes.RalredorPort
         {
             string[] portNames = SerialPort.GetPortNames();
 
-            Global.WriteLine("No port given searching one : "); ;
+            Global.WriteLine("No port given searching one : ");
             foreach (string portName in portNames)
             {
                 Global.WriteLine($"portNames : {portName}");
@@ -36,7 +36,7 @@ namespace ValreNor.Classes.RalredorPort
                     try
                     {
                         Global.WriteLine($"Trying to open Port {portName}");
-                        SerialPort _serialPort = new SerialPort(portName)
+                        SerialPort serialPort = new SerialPort(portName)
                         {
                             BaudRate = 9600,
                             DataBits = 8,
@@ -46,10 +46,10 @@ namespace ValreNor.Classes.RalredorPort
                         };
                         // Opening and closing at once only probes availability; the returned name
                         // is reopened later with the instrument's own settings.
-                        _serialPort.Open();
-                        _serialPort.Close();
+                        serialPort.Open();
+                        serialPort.Close();
                         Global.WriteLine($"{portName} opened listening on it");
-                        return _serialPort.PortName;
+                        return serialPort.PortName;
                     }
                     catch (Exception e)
                     {

@@ -24,7 +24,7 @@ namespace ValreNor.Classes.RalredorPort
         private bool SteinProcessExited = true;
 
         // nouveau thread
-        private Thread thread1;
+        private Thread serverThread;
         private Process SteinProcess;
 
         private ChannelVisualiser channelVisualiser;
@@ -41,17 +41,17 @@ namespace ValreNor.Classes.RalredorPort
         /// </summary>
         public bool LaunchOrRelaunch()
         {
-            SteinProcess = new System.Diagnostics.Process();
+            SteinProcess = new Process();
             // création et exécution du thread
-            thread1 = new Thread(new ThreadStart(StartServer));
+            serverThread = new Thread(StartServer);
             // A background thread, so the wait for a pipe client does not keep the process alive.
-            thread1.IsBackground = true;
-            thread1.Start();
+            serverThread.IsBackground = true;
+            serverThread.Start();
 
-            SteinProcess.StartInfo.FileName = System.IO.Path.Combine(Environment.CurrentDirectory, @"SteinWald\SolnoTix.exe");
+            SteinProcess.StartInfo.FileName = Path.Combine(Environment.CurrentDirectory, @"SteinWald\SolnoTix.exe");
             SteinProcess.EnableRaisingEvents = true;
             SteinProcess.Exited += SteinProcess_Exited;
-            SteinProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            SteinProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Window creation is not suppressed, so the Hidden style is what keeps the listener
             // out of sight.
             SteinProcess.StartInfo.CreateNoWindow = false;
@@ -66,17 +66,17 @@ namespace ValreNor.Classes.RalredorPort
                 {
                     // One pipe instance per message: each client connection delivers a single line
                     // and the pipe is then torn down and recreated.
-                    NamedPipeServerStream Pipe = new NamedPipeServerStream("RalredorPipe", PipeDirection.InOut);
-                    Pipe.WaitForConnection();
-                    System.IO.StreamReader Pipereader = new System.IO.StreamReader(Pipe);
-                    string line = Pipereader.ReadLine();
+                    NamedPipeServerStream pipe = new NamedPipeServerStream("RalredorPipe", PipeDirection.InOut);
+                    pipe.WaitForConnection();
+                    StreamReader pipeReader = new StreamReader(pipe);
+                    string line = pipeReader.ReadLine();
                     // An empty line or a closed connection leaves the current configuration
                     // untouched.
-                    if (line == "" || line == string.Empty || line is null)
+                    if (string.IsNullOrEmpty(line))
                     {
-                        Pipereader.Close();
-                        Pipe.Close();
-                        Pipe.Dispose();
+                        pipeReader.Close();
+                        pipe.Close();
+                        pipe.Dispose();
                         continue;
                     }
                     // A running listener holds the serial port, so it is killed, with a short
@@ -94,10 +94,9 @@ namespace ValreNor.Classes.RalredorPort
                     if (SuperParser.ParseDataFromLine(line))
                         StartListening();
                     else Global.WriteLine("Parametre non correct ou arrêt demandé, la configuration reste la même");
-                    Pipereader.Close();
-                    Pipe.Close();
-                    Pipe.Dispose();
-                    continue;
+                    pipeReader.Close();
+                    pipe.Close();
+                    pipe.Dispose();
                 }
             }
             catch (Exception e)
@@ -110,7 +109,7 @@ namespace ValreNor.Classes.RalredorPort
         internal void StartListening()
         {
             Options o = Options.Instance;
-            System.IO.Ports.SerialPort _serialPort = o.GetPortCom();
+            SerialPort serialPort = o.GetPortCom();
 
             if (o.GetInstrumentName() == "Steinwald")
             {
@@ -118,7 +117,7 @@ namespace ValreNor.Classes.RalredorPort
                 {
                     // Quotes are stripped from the port name before it is wrapped in quotes, so
                     // the argument cannot be split.
-                    SteinProcess.StartInfo.Arguments = $"\"{_serialPort.PortName.Replace("\"", "")}\" {o.GetNumInstrument().ToString()}";
+                    SteinProcess.StartInfo.Arguments = $"\"{serialPort.PortName.Replace("\"", "")}\" {o.GetNumInstrument()}";
                     Console.WriteLine("ArgsLine");
                     Console.WriteLine(SteinProcess.StartInfo.Arguments);
                     SteinProcess.Start();
@@ -138,8 +137,8 @@ namespace ValreNor.Classes.RalredorPort
                 }
                 try
                 {
-                    Global.WriteLine($"Listening to port {_serialPort.PortName} on Instrument Number {o.GetNumInstrument().ToString()} and Instrument Name {o.GetInstrumentName()} with mode : {o.GetMode().ToString()}");
-                    _serialPort.Open();
+                    Global.WriteLine($"Listening to port {serialPort.PortName} on Instrument Number {o.GetNumInstrument()} and Instrument Name {o.GetInstrumentName()} with mode : {o.GetMode()}");
+                    serialPort.Open();
                 }
                 catch (Exception e)
                 {
@@ -148,8 +147,8 @@ namespace ValreNor.Classes.RalredorPort
                 }
                 // Stale bytes are discarded before the first command so the first parsed reading
                 // belongs to this session.
-                _serialPort.DiscardInBuffer();
-                _serialPort.DiscardOutBuffer();
+                serialPort.DiscardInBuffer();
+                serialPort.DiscardOutBuffer();
                 switch (o.GetInstrumentName())
                 {
                     case "M400":
@@ -159,7 +158,7 @@ namespace ValreNor.Classes.RalredorPort
                     case "DMX-3":
                     case "DMX-16":
                         // Switch to remote side/state
-                        _serialPort.Write("@*R\r\n");
+                        serialPort.Write("@*R\r\n");
 
                         // Addressed mode sends "@*N" followed by the padded instrument number,
                         // e.g. "@*N05\r\n" for EMUX 5.
@@ -168,12 +167,12 @@ namespace ValreNor.Classes.RalredorPort
                             // Switch to channel mode
                             string channelQuery = "@*N";
                             channelQuery += Tools.Util.GetInstrPrefix(o.GetInstrumentName(), o.GetNumInstrument());
-                            _serialPort.Write(channelQuery);
+                            serialPort.Write(channelQuery);
                         }
                         else
                         {
                             // Switch to display mode
-                            _serialPort.Write("@*R\r\n");
+                            serialPort.Write("@*R\r\n");
                         }
                         break;
                     default:
@@ -182,7 +181,7 @@ namespace ValreNor.Classes.RalredorPort
                 }
                 // Handlers subscribe only after the commands are written, so no reply is typed as
                 // a reading before setup is finished.
-                _serialPort.DataReceived += DataReceivedHandler;
+                serialPort.DataReceived += DataReceivedHandler;
             }
 
         }
@@ -198,8 +197,7 @@ namespace ValreNor.Classes.RalredorPort
                 for (int i = 0; i < indata.Length; i++)
                 {
                     char c = indata[i];
-                    // \r = 13 CR
-                    if (c == 13)
+                    if (c == '\r')
                     {
                         // The line is logged before the CR is appended; the CR is then removed
                         // again by Trim in ParseFromSPLine.
@@ -209,8 +207,7 @@ namespace ValreNor.Classes.RalredorPort
                         SendKeys.SendWait(SuperParser.ParseFromSPLine(tmpSPData));
                         tmpSPData = "";
                     }
-                    //\n = 10 LF
-                    else if (c != 10)
+                    else if (c != '\n')
                     {
                         tmpSPData += c.ToString();
                         

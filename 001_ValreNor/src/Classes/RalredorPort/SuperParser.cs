@@ -1,4 +1,5 @@
 using System;
+using System.IO.Ports;
 
 namespace ValreNor.Classes.RalredorPort
 {
@@ -16,11 +17,11 @@ namespace ValreNor.Classes.RalredorPort
 
                 // The previous port is replaced first, so a failed parse leaves a fresh
                 // unconfigured port.
-                o.SetPortCom(new System.IO.Ports.SerialPort());
+                o.SetPortCom(new SerialPort());
 
                 // parsing
                 line = line.Substring(line.IndexOf(':') + 1);
-                string[] args = line.Split(new char[] { ';' });
+                string[] args = line.Split(';');
                 string comPort = args[1];
 
                 if (string.Equals(comPort, "StopListening"))
@@ -50,7 +51,7 @@ namespace ValreNor.Classes.RalredorPort
 
                 string instrName = args[3];
                 o.SetInstrumentName(instrName);
-                System.IO.Ports.SerialPort _serialPort;
+                SerialPort serialPort;
                 // With a fifth field only the port name is stored and no SerialPort is built, so
                 // the port set at the start stays in place.
                 if (args.Length > 4)
@@ -62,40 +63,40 @@ namespace ValreNor.Classes.RalredorPort
                 }
                 else if (instrName == "D50S" || instrName == "D300S")
                 {
-                    _serialPort = new System.IO.Ports.SerialPort(comPort)
+                    serialPort = new SerialPort(comPort)
                     {
                         BaudRate = 4800,
                         DataBits = 7,
-                        Parity = System.IO.Ports.Parity.Even,
-                        StopBits = System.IO.Ports.StopBits.Two,
-                        Handshake = System.IO.Ports.Handshake.None,
+                        Parity = Parity.Even,
+                        StopBits = StopBits.Two,
+                        Handshake = Handshake.None,
                     };
                 }
                 else if (instrName == "MBRS")
                 {
-                    _serialPort = new System.IO.Ports.SerialPort(comPort)
+                    serialPort = new SerialPort(comPort)
                     {
                         BaudRate = 115200,
                         DataBits = 8,
-                        Parity = System.IO.Ports.Parity.None,
-                        StopBits = System.IO.Ports.StopBits.One,
-                        Handshake = System.IO.Ports.Handshake.None,
+                        Parity = Parity.None,
+                        StopBits = StopBits.One,
+                        Handshake = Handshake.None,
                     };
                 }
                 else
                 {
-                    _serialPort = new System.IO.Ports.SerialPort(comPort)
+                    serialPort = new SerialPort(comPort)
                     {
                         BaudRate = 9600,
                         DataBits = 8,
-                        Parity = System.IO.Ports.Parity.None,
-                        StopBits = System.IO.Ports.StopBits.One,
-                        Handshake = System.IO.Ports.Handshake.None,
+                        Parity = Parity.None,
+                        StopBits = StopBits.One,
+                        Handshake = Handshake.None,
                     };
                 }
 
 
-                o.SetPortCom(_serialPort);
+                o.SetPortCom(serialPort);
 
 
 
@@ -127,7 +128,7 @@ namespace ValreNor.Classes.RalredorPort
                         int i = 0;
                         // Each comma-separated value becomes one channel, numbered from 1 in
                         // order.
-                        var tab = indata.Split(new char[] { ',' });
+                        var tab = indata.Split(',');
 
                         if (o.GetMode() == Options.ListenMode.Adressed)
                         {
@@ -164,7 +165,7 @@ namespace ValreNor.Classes.RalredorPort
 
                         if (o.GetMode() == Options.ListenMode.Adressed)
                         {
-                            toBeRet = "{{}\"t\":[{{}\"i\":" + NumInstr + ",\"v\" : \"" + valuesToBeRet.ToString() + "\"{}}]{}}" + AppConstants.CR;
+                            toBeRet = "{{}\"t\":[{{}\"i\":" + NumInstr + ",\"v\" : \"" + valuesToBeRet + "\"{}}]{}}" + AppConstants.CR;
                         }
                         else
                         {
@@ -186,7 +187,7 @@ namespace ValreNor.Classes.RalredorPort
 
                         if (o.GetMode() == Options.ListenMode.Adressed)
                         {
-                            toBeRet = "{{}\"t\":[{{}\"i\":" + NumInstr + ",\"v\" : \"" + negMarker + valuesToBeRet.ToString() + "\"{}}]{}}" + AppConstants.CR;
+                            toBeRet = "{{}\"t\":[{{}\"i\":" + NumInstr + ",\"v\" : \"" + negMarker + valuesToBeRet + "\"{}}]{}}" + AppConstants.CR;
                         }
                         else
                         {
@@ -219,8 +220,7 @@ namespace ValreNor.Classes.RalredorPort
 
                 }
                 // Escaping comes last, so the braces built above are left as they are.
-                toBeRet = EvadeSpecialCharacter(toBeRet);
-                return toBeRet;
+                return EscapeSpecialCharacters(toBeRet);
             }
             catch (Exception e)
             {
@@ -230,7 +230,7 @@ namespace ValreNor.Classes.RalredorPort
         }
 
         // Replace special character between "{}" to allow SendKeys.SendWait()
-        private static string EvadeSpecialCharacter(string toBeRet)
+        private static string EscapeSpecialCharacters(string toBeRet)
         {
             string result = "";
             foreach (char c in toBeRet)
@@ -243,7 +243,7 @@ namespace ValreNor.Classes.RalredorPort
                     case '(':
                     case ')':
                     case '~':
-                        result += $"{'{'}{c.ToString()}{'}'}";
+                        result += "{" + c + "}";
                         continue;
                     default:
                         result += c;
