@@ -34,26 +34,23 @@ namespace ValreNor
 
         public static void WriteLine(string s)
         {
-            DateTime dateTime = DateTime.Now;
-            string text = dateTime.ToString("F", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + " - " + s + "\n";
+            string text = DateTime.Now.ToString("F", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + " - " + s + "\n";
             // The buffer is capped at 30000 characters by cutting the oldest text at the start
             // before appending, so the newest lines always survive.
-            int num = 30000;
+            int maxLength = 30000;
             lock (logLock)
             {
-                bool flag = log.Length > num;
-                if (flag)
+                if (log.Length > maxLength)
                 {
                     // Example: with a 30500-character buffer, the first 500 characters are removed,
                     // then the new line is appended.
-                    log = log.Remove(0, log.Length - num);
+                    log = log.Remove(0, log.Length - maxLength);
                 }
                 log.Append(text);
             }
             // logw stays null until Window_Loaded runs, so lines logged earlier are only buffered
             // and shown later by Initialize.
-            bool flag2 = logw != null;
-            if (flag2)
+            if (logw != null)
             {
                 logw.setText(log);
             }
@@ -62,8 +59,7 @@ namespace ValreNor
             {
                 // AppendText also creates a missing file; this explicit create just guarantees the
                 // file exists first.
-                bool flag3 = !System.IO.File.Exists(path);
-                if (flag3)
+                if (!System.IO.File.Exists(path))
                 {
                     System.IO.File.CreateText(path).Dispose();
                 }
@@ -110,7 +106,7 @@ namespace ValreNor
             console_log = _log;
             // Dispatcher.Invoke runs the update on the UI thread, which is required because
             // WriteLine is called from the pipe thread and serial event threads.
-            textToWriteTxt.Dispatcher.Invoke(new Log.GetText(this.setTextboxText), new object[0]);
+            textToWriteTxt.Dispatcher.Invoke(new GetText(setTextboxText));
         }
 
         private string setTextboxText()
@@ -152,7 +148,7 @@ namespace ValreNor
             try
             {
                 System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
-                System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + "ValreNor.exe");
+                System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\ValreNor.exe");
             }
             catch
             {
@@ -194,20 +190,20 @@ namespace ValreNor
             InitializeComponent();
             // Constructing the controller starts the pipe server thread, so configuration can
             // arrive before the window has loaded.
-            var ep = new RalredorPortController(channelVisualiser);
-            ep.LaunchOrRelaunch();
+            var controller = new RalredorPortController(channelVisualiser);
+            controller.LaunchOrRelaunch();
             try
             {
                 // The relative icon path depends on the current directory; any failure falls back
                 // to the stock application icon.
-                MyNotifyIcon = new System.Windows.Forms.NotifyIcon
+                MyNotifyIcon = new NotifyIcon
                 {
                     Icon = new System.Drawing.Icon(@"Images\Black.ico")
                 };
             }
             catch
             {
-                MyNotifyIcon = new System.Windows.Forms.NotifyIcon
+                MyNotifyIcon = new NotifyIcon
                 {
                     Icon = new System.Drawing.Icon(System.Drawing.SystemIcons.Application, 48, 48),
                 };
@@ -250,7 +246,7 @@ namespace ValreNor
                 MyNotifyIcon.ShowBalloonTip(400);
                 MyNotifyIcon.Visible = true;
             }
-            else if (this.WindowState == System.Windows.WindowState.Normal)
+            else if (WindowState == WindowState.Normal)
             {
                 MyNotifyIcon.Visible = false;
                 ShowInTaskbar = true;
